@@ -1,0 +1,12 @@
+namespace QuareFen.Account.Product
+{
+    /// <summary>
+    /// Plan levels from free upward.
+    /// </summary>
+    public enum AccountPlanTier
+    {
+        Free,
+        Premium,
+        Ultimate,
+    }
+}
