@@ -1,5 +1,6 @@
 using OfficeSuite.MSConnect.Contracts;
 using OfficeSuite.MSConnect.Data;
+using OfficeSuite.MSConnect.Data.SavePayment;
 using OfficeSuite.MSConnect.Extensions;
 using System;
 using System.Collections.Generic;
@@ -49,7 +50,7 @@ namespace QuareFen.Account.Login
             LoginData login = attempt.Login;
 
             // Failures here are logged and become null, so sign-in continues without a link.
-            SavePayment.SavePaymentResult? savePractical = await TryLinkSubscriptionAsync(login, attempt.TriggeredBy);
+            SavePaymentResult? savePractical = await TryLinkSubscriptionAsync(login, attempt.TriggeredBy);
 
             // Grants the user a license with the activation key on sign-in, when one is present.
             CreateSubscriptionWithKeyResult? savedKey = null;
@@ -85,7 +86,7 @@ namespace QuareFen.Account.Login
         }
 
         /// <summary>Returns the payment-link outcome, or <see langword="null"/> when not needed or failed.</summary>
-        private async Task<SavePayment.SavePaymentResult?> TryLinkSubscriptionAsync(LoginData login, string triggeredBy)
+        private async Task<SavePaymentResult?> TryLinkSubscriptionAsync(LoginData login, string triggeredBy)
         {
             if (!subscriptionLinker.ShouldLink())
             {

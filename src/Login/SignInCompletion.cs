@@ -167,11 +167,11 @@ namespace QuareFen.Account.Login
                 }
                 else
                 {
-                    // Only a payment owned by another user is reported as already assigned; every
-                    // other status is a plain failure.
+                    // Only a payment owned by another user is reported as linked to another account;
+                    // every other status is a plain failure.
                     SubscriptionLinkFailure failure = subscriptionLink.Status == "paymentAlreadyExistsForAnotherUser"
-                        ? SubscriptionLinkFailure.AlreadyAssigned
-                        : SubscriptionLinkFailure.Failed;
+                        ? SubscriptionLinkFailure.AnotherAccountLinked
+                        : SubscriptionLinkFailure.LinkFailed;
                     subscriptionOutcome = new SignInResult.SubscriptionLinkFailed(failure, alias, isRestricted);
                 }
             }

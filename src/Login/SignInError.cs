@@ -14,5 +14,10 @@ namespace QuareFen.Account.Login
         EmailInvalid,
         EmailSuggestion,
         EmailNeedsDoubleCheck,
+
+        /// <summary>
+        /// The server refused with any other error code.
+        /// </summary>
+        Server,
     }
 }

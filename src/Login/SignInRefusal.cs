@@ -23,7 +23,7 @@ namespace QuareFen.Account.Login
             return exception switch
             {
                 ServerCodeErrorException errorException => errorException.Code == ApiErrorCode.AccountNotFound
-                    ? new AccountRefusal(SignInError.AccountNotFound, null, errorException.Code.ToString())
+                    ? new AccountRefusal(SignInError.IdentityNotFound, null, errorException.Code.ToString())
                     : new AccountRefusal(SignInError.Server, null, errorException.Code.ToString()),
                 ServerUnavailableException =>
                     new AccountRefusal(SignInError.NoConnection, null, null),

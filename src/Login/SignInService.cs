@@ -59,12 +59,12 @@ namespace QuareFen.Account.Login
                     return new IdentityLookup.Found(new AccountIdentity(false, false, false, false, false, false));
 
                 return new IdentityLookup.Found(new AccountIdentity(
-                    custom: identity.Custom,
-                    google: identity.Google,
-                    facebook: identity.Facebook,
-                    apple: false, // the wire does not report Apple
-                    verified: identity.Verified,
-                    notFound: false));
+                    HasPassword: identity.Custom,
+                    HasGoogle: identity.Google,
+                    HasFacebook: identity.Facebook,
+                    HasApple: false, // the wire does not report Apple
+                    IsVerified: identity.Verified,
+                    IsNotValidatedYet: false));
             }
             catch (ServerCodeErrorException exception) when (exception.Code == OfficeSuite.MSConnect.Data.ApiErrorCode.NotVerified)
             {
@@ -110,9 +110,9 @@ namespace QuareFen.Account.Login
                 return TrackAndRefuse(exception, LoginKind.Email, triggeredBy);
             }
 
-            // Only a successful wire login reaches completion, which gets isNewSignUp false so it
-            // is treated as a returning sign-in.
-            return await completion.CompleteAsync(wirePayload, LoginKind.Email, isNewSignUp: false, triggeredBy, cancellationToken);
+            // Only a successful wire login reaches completion, which gets isSingleSign false so it
+            // is treated as a fresh sign-in, not a restored account.
+            return await completion.CompleteAsync(wirePayload, LoginKind.Email, isSingleSign: false, triggeredBy, cancellationToken);
         }
 
         /// <summary>
@@ -152,8 +152,7 @@ namespace QuareFen.Account.Login
                 return SignInRefusal.From(exception);
             }
 
-            // Registration has its own completion path rather than CompleteAsync with isNewSignUp
-            // set.
+            // Registration has its own completion path rather than CompleteAsync.
             return await completion.CompleteRegistrationAsync(wirePayload, triggeredBy, cancellationToken);
         }
 

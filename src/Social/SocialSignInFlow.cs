@@ -211,12 +211,12 @@ public sealed class SocialSignInFlow : ISocialSignInFlow
 
         return new CompletionPageText(
             completionPage.Template,
-            providerName: wording.ProviderName,
-            successHeading: wording.SuccessHeading,
-            successText: wording.SuccessText,
-            errorHeading: wording.ErrorHeading,
-            errorText: wording.ErrorText,
-            buttonText: wording.ButtonText,
-            returnUrl: returnToApp.GetProtocolUri());
+            ProviderName: wording.ProviderName,
+            SuccessHeading: wording.SuccessHeading,
+            SuccessText: wording.SuccessText,
+            ErrorHeading: wording.ErrorHeading,
+            ErrorText: wording.ErrorText,
+            ButtonText: wording.ButtonText,
+            ReturnToAppUri: returnToApp.GetProtocolUri());
     }
 }
