@@ -14,7 +14,7 @@ namespace QuareFen.Account.Tests
         [InlineData("ana@b@example.com")]
         [InlineData("")]
         [InlineData(null)]
-        public void ASecondAtOrNoAddressIsRefused(string email)
+        public void ASecondAtOrNoAddressIsRefused(string? email)
         {
             Assert.False(EmailAddress.IsWellFormed(email));
         }
