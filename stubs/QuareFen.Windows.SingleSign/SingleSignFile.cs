@@ -11,26 +11,35 @@ namespace QuareFen.Windows.SingleSign
     /// The completion saves through ISingleSignStore; single sign-on reads through
     /// IObservableSingleSignStore.
     /// </summary>
-    public sealed class SingleSignFile : ISingleSignStore, IObservableSingleSignStore, IDisposable
+    public sealed class SingleSignFile : ISingleSignStore, IObservableSingleSignStore
     {
         private readonly string path;
-        private readonly FileSystemWatcher watcher;
+        private FileSystemWatcher watcher;
+        private EventHandler changed;
 
         public SingleSignFile(string path)
         {
             this.path = Path.GetFullPath(path);
-            string folder = Path.GetDirectoryName(this.path);
-            Directory.CreateDirectory(folder);
-
-            this.watcher = new FileSystemWatcher(folder, Path.GetFileName(this.path));
-            this.watcher.Changed += this.OnFileChanged;
-            this.watcher.Created += this.OnFileChanged;
-            this.watcher.Deleted += this.OnFileChanged;
-            this.watcher.Renamed += this.OnFileChanged;
-            this.watcher.EnableRaisingEvents = true;
+            Directory.CreateDirectory(Path.GetDirectoryName(this.path));
         }
 
-        public event EventHandler Changed;
+        /// <summary>
+        /// The file is watched from the first subscription on, since each watcher holds one of the
+        /// few inotify instances a user may have.
+        /// </summary>
+        public event EventHandler Changed
+        {
+            add
+            {
+                this.watcher ??= this.Watch();
+                this.changed += value;
+            }
+
+            remove
+            {
+                this.changed -= value;
+            }
+        }
 
         public void Save(string accountId, string token, LoginKind kind)
         {
@@ -59,11 +68,6 @@ namespace QuareFen.Windows.SingleSign
             File.Delete(this.path);
         }
 
-        public void Dispose()
-        {
-            this.watcher.Dispose();
-        }
-
         /// <summary>
         /// Written beside the record and moved over it, so a reader never sees half a record.
         /// </summary>
@@ -74,9 +78,20 @@ namespace QuareFen.Windows.SingleSign
             File.Move(next, this.path, overwrite: true);
         }
 
+        private FileSystemWatcher Watch()
+        {
+            var fileWatcher = new FileSystemWatcher(Path.GetDirectoryName(this.path), Path.GetFileName(this.path));
+            fileWatcher.Changed += this.OnFileChanged;
+            fileWatcher.Created += this.OnFileChanged;
+            fileWatcher.Deleted += this.OnFileChanged;
+            fileWatcher.Renamed += this.OnFileChanged;
+            fileWatcher.EnableRaisingEvents = true;
+            return fileWatcher;
+        }
+
         private void OnFileChanged(object sender, FileSystemEventArgs e)
         {
-            this.Changed?.Invoke(this, EventArgs.Empty);
+            this.changed?.Invoke(this, EventArgs.Empty);
         }
     }
 }
