@@ -1,5 +1,5 @@
-// The one short example: plays two sibling apps that call the library, wiring the real classes over
-// the stand-ins in stubs/, and runs each job once on the address, password and name it is given.
+// Plays two sibling apps that call the library, wiring the real classes over the stand-ins in
+// stubs/, and runs each of its calls once on the address, password and name it is given.
 using MiraLor.SingleSign;
 using OfficeSuite.MSConnect;
 using QuareFen.Account.Example;
@@ -35,43 +35,43 @@ var singleSignB = new SingleSign(
     () => recordB, connectionB, handlerB, new TaskDispatcher(), logger, new LoggedTelemetry(logger), "quarefen-example");
 var startupB = new SingleSignStartup(() => singleSignB, true, logger);
 
-Console.WriteLine($"1 the address is well-formed: {EmailAddress.IsWellFormed(email)}");
-Console.WriteLine($"4 register: {await signIn.RegisterAsync(new NewAccount(email, password, fullName, false), "example", default)}");
-Console.WriteLine($"2 look up the identity: {await signIn.FindIdentityAsync(email, default)}");
-Console.WriteLine($"6 send the validation again: {(object)await signIn.ResendValidationAsync(email, default) ?? "sent"}");
+Console.WriteLine($"the address is well-formed: {EmailAddress.IsWellFormed(email)}");
+Console.WriteLine($"register: {await signIn.RegisterAsync(new NewAccount(email, password, fullName, false), "example", default)}");
+Console.WriteLine($"look up the identity: {await signIn.FindIdentityAsync(email, default)}");
+Console.WriteLine($"send the validation again: {(object)await signIn.ResendValidationAsync(email, default) ?? "sent"}");
 if (server.FindAccount(email) != null)
 {
     server.FollowValidationLink(email);
 }
 
-Console.WriteLine($"3 sign in with the password: {await signIn.SignInWithPasswordAsync(email, password, "example", default)}");
-Console.WriteLine($"5 ask for a password reset: {(object)await signIn.ResetPasswordAsync(email, default) ?? "sent"}");
+Console.WriteLine($"sign in with the password: {await signIn.SignInWithPasswordAsync(email, password, "example", default)}");
+Console.WriteLine($"ask for a password reset: {(object)await signIn.ResetPasswordAsync(email, default) ?? "sent"}");
 
 startupB.OnStarted();
 await startupB.WhenSettledAsync(default);
-Console.WriteLine($"11 app B starts, following the record: {connectionB.User}");
+Console.WriteLine($"app B starts, following the record: {connectionB.User}");
 
 await signIn.SignOutAsync();
-Console.WriteLine($"7 sign out: {connectionA.User}");
+Console.WriteLine($"sign out: {connectionA.User}");
 await WhenAsync(() => !connectionB.User.IsLogged);
-Console.WriteLine($"10 app B follows the record: {connectionB.User}");
+Console.WriteLine($"app B follows the record: {connectionB.User}");
 
 foreach (SocialProvider provider in new[] { SocialProvider.Google, SocialProvider.Apple })
 {
     ProviderAuthorization authorization = await social.AuthorizeAsync(provider, default);
-    Console.WriteLine($"8 authorise with {provider}: {authorization}");
+    Console.WriteLine($"authorise with {provider}: {authorization}");
     if (authorization is ProviderAuthorization.Granted granted)
     {
-        Console.WriteLine($"9 sign in with the {provider} code: {await social.SignInAsync(granted, "example", default)}");
+        Console.WriteLine($"sign in with the {provider} code: {await social.SignInAsync(granted, "example", default)}");
     }
 }
 
-Console.WriteLine($"2 look up the identity: {await signIn.FindIdentityAsync(email, default)}");
+Console.WriteLine($"look up the identity: {await signIn.FindIdentityAsync(email, default)}");
 await WhenAsync(() => connectionB.User.IsLogged);
-Console.WriteLine($"10 app B follows the record: {connectionB.User}");
+Console.WriteLine($"app B follows the record: {connectionB.User}");
 
 var admission = new StartupLoginAdmission(new StartupLoginPolicy(true, 3, 7), new StartupJournal(), TimeProvider.System);
-Console.WriteLine($"12 show the login at startup: {admission.ShouldShowLoginAtStartup(false, premium.IsPremium, connectionB.User.IsLogged)}");
+Console.WriteLine($"show the login at startup: {admission.ShouldShowLoginAtStartup(false, premium.IsPremium, connectionB.User.IsLogged)}");
 
 // One app's stand-ins and the classes that complete its sign-ins.
 (SingleSignFile, MSConnectService, LoginDataHandler, SignInCompletion) Wire()
