@@ -50,7 +50,7 @@ namespace QuareFen.Account.Login
             LoginData login = attempt.Login;
 
             // Failures here are logged and become null, so sign-in continues without a link.
-            SavePaymentResult? savePractical = await TryLinkSubscriptionAsync(login, attempt.TriggeredBy);
+            SavePaymentResult? subscriptionLink = await TryLinkSubscriptionAsync(login, attempt.TriggeredBy);
 
             // Grants the user a license with the activation key on sign-in, when one is present.
             CreateSubscriptionWithKeyResult? savedKey = null;
@@ -79,10 +79,10 @@ namespace QuareFen.Account.Login
                 result,
                 attempt.Kind,
                 attempt.IsSingleSign,
-                savePractical?.Status == "ok" || savedKey.IsAccountsMerged(),
+                subscriptionLink?.Status == "ok" || savedKey.IsAccountsMerged(),
                 linkedActivations);
 
-            return new LoginHandlingResult(result, savePractical, savedKey);
+            return new LoginHandlingResult(result, subscriptionLink, savedKey);
         }
 
         /// <summary>Returns the payment-link outcome, or <see langword="null"/> when not needed or failed.</summary>
