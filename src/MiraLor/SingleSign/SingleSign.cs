@@ -111,12 +111,10 @@ namespace MiraLor.SingleSign
                         {
                             try
                             {
-                                System.Threading.CancellationToken cancellation = default;
-
-                                LoginData loginData = await msConnectService.Api.SignInByToken(info.AccountId, info.Token, cancellation);
+                                LoginData loginData = await msConnectService.Api.SignInByToken(info.AccountId, info.Token, CancellationToken.None);
 
                                 await loginDataHandler.HandleAsync(
-                                    new SignInAttempt(loginData, info.LoginType, true, "SingleSignOn"), cancellation);
+                                    new SignInAttempt(loginData, info.LoginType, true, "SingleSignOn"), CancellationToken.None);
 
                                 // The store is rewritten with the token returned by the server,
                                 // not the one read, so the siblings receive the refreshed token.
