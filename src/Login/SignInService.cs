@@ -68,7 +68,7 @@ namespace QuareFen.Account.Login
             }
             catch (ServerCodeErrorException exception) when (exception.Code == OfficeSuite.MSConnect.Data.ApiErrorCode.NotVerified)
             {
-                // Not registered is an expected answer, not a failure - the caller moves straight on to sign up.
+                // An unverified account is an expected answer, not a failure - it is found, and not validated yet.
                 return new IdentityLookup.Found(new AccountIdentity(false, false, false, false, false, true));
             }
             catch (OperationCanceledException)
